@@ -1,4 +1,3 @@
-using TordeLix.Language;
 using TordeLix.Models.RestaurantMenu;
 using TordeLix.Models.Settings;
 using TordeLix.Utils;

@@ -3,8 +3,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Blazored.LocalStorage;
 using Blazored.SessionStorage;
-using TordeLix.Language;
-using TordeLix.Models.Payments;
 
 namespace TordeLix.Shared
 {

@@ -16,7 +16,7 @@ namespace TordeLix.Utils
 {
     public static class Utilities
     {
-        static readonly string apiUrl = "https://menu-backend.example/api/";
+        internal static string apiUrl = "https://menu-backend.example/api/";
         public static async Task<HttpResponseMessage> MakeRequestAsync(string url, HttpMethod? method = null, object data = null, string token =null)
         {
             try

@@ -1,9 +1,7 @@
 using TordeLix.Models.Cart;
-using TordeLix.Models.Payment;
 using TordeLix.Models.PayTef;
 using TordeLix.Models.RestaurantMenu;
 using TordeLix.Models.Settings;
-using TordeLix.Models.Terminals;
 using TordeLix.Resources;
 using TordeLix.Shared;
 using TordeLix.Utils;
@@ -48,6 +46,7 @@ namespace TordeLix.Pages.Premium
         bool IsLoading = false;
         bool? orderResult = null;
         CartItem selectedCartItem { get; set; }
+        internal static string payTefUrl = "https://api.paytef.es/online/startTransactionForm";
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -486,7 +485,7 @@ namespace TordeLix.Pages.Premium
 
             try
             {
-                HttpResponseMessage response = await Utilities.MakeRequestAsyncPayTeff("https://api.paytef.es/online/startTransactionForm", payTefRoot);
+                HttpResponseMessage response = await Utilities.MakeRequestAsyncPayTeff(payTefUrl, payTefRoot);
 
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
