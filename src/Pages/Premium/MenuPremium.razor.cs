@@ -512,7 +512,7 @@ namespace TordeLix.Pages.Premium
 
         public async void WaiterCall(string message)
         {
-            WaiterCall waiterCall = new WaiterCall { TpvId = setting.IdTerminal ?? 1, Uuid = setting.Uuid, Message = message + " en la mesa " + localStorage.GetItemAsString("mesa") };
+            WaiterCall waiterCall = new WaiterCall { TpvId = setting.IdTerminal ?? 1, Uuid = setting.Uuid, Message = message + " en la mesa " + localStorage.GetItemAsString("table") };
             try
             {
                 HttpResponseMessage response = await Utilities.MakeRequestAsync($"waiterCall", HttpMethod.Post, waiterCall);
