@@ -252,6 +252,7 @@ namespace TordeLix.Shared
 
             if (selectedCombinedList != null && selectedCombinedList.Count > 0)
             {
+                confirmed = true;
                 foreach (var comb in rootCombinado.Combinados)
                 {
                     foreach (var item in comb.Items)

@@ -26,7 +26,8 @@ function HandleScrollPremium() {
     if (!menu) return;
     const top = menu.getBoundingClientRect().top;
     const boxes = [...menu.querySelectorAll('.group-div')];
-    const current = boxes.find(box => box.getBoundingClientRect().bottom > top + 1) ?? boxes[boxes.length - 1];
+    const atBottom = menu.scrollTop > 0 && menu.scrollTop + menu.clientHeight >= menu.scrollHeight - 1;
+    const current = atBottom ? boxes[boxes.length - 1] : boxes.find(box => box.getBoundingClientRect().bottom > top + 1);
     if (!current) return;
     markChip(document.getElementById('item-' + current.id));
     markChip(document.getElementById('group-' + current.getAttribute('idgrupo')));
