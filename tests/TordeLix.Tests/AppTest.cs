@@ -82,5 +82,30 @@ public abstract class AppTest : BunitContext
         Services.AddLocalization();
     }
 
+    protected static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
     protected ISyncLocalStorageService LocalStorage => Services.GetRequiredService<ISyncLocalStorageService>();
+    protected NavigationManager Navigation => Services.GetRequiredService<NavigationManager>();
+
+    // The diner scans the QR code of a restaurant: the landing loads and caches its settings and menu.
+    protected IRenderedComponent<TordeLix.Pages.Index> OpenLanding(string slug)
+    {
+        Navigation.NavigateTo("/?" + slug);
+        var landing = Render<TordeLix.Pages.Index>();
+        landing.WaitForAssertion(() => Assert.True(landing.Markup.Contains("Ir al menú") || landing.Markup.Contains("Página no encontrada")), Wait);
+        landing.InvokeAsync(() => { }).Wait(); // the rest of its start runs before the test goes on
+        return landing;
+    }
+
+    protected static void Eventually(Action assertion)
+    {
+        var end = DateTime.Now + Wait;
+        while (true)
+        {
+            try { assertion(); return; }
+            catch (Exception) when (DateTime.Now < end) { Thread.Sleep(50); }
+        }
+    }
+
+    protected static void Click<T>(IRenderedComponent<T> component, string selector, string text) where T : IComponent =>
+        component.FindAll(selector).First(element => element.TextContent.Contains(text)).Click();
 }
