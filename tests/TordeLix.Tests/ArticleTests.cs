@@ -18,8 +18,7 @@ public class ArticleTests(BackendFixture backend) : AppTest(backend)
     public void Article_OrderedTwice_AddsToItsCartLine()
     {
         var menu = OpenArticle("Croquetas");
-        var plus = menu.FindAll(".modal-footer p.text-dark")[1];
-        plus.Click();
+        menu.FindAll(".modal-footer p.text-dark")[1].Click();
         menu.FindAll(".modal-footer p.text-dark")[1].Click();
         Assert.Equal("3", menu.Find("#numberOfItems").TextContent);
         menu.Find(".modal-footer button.btn-success").Click();
