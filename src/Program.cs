@@ -13,7 +13,7 @@ builder.Services.AddBlazoredLocalStorage();
 builder.Services.AddBlazoredSessionStorage();
 builder.Services.AddLocalization();
 
-// Los precios de las líneas del carrito se leen con coma decimal
+// Los importes se muestran con coma decimal
 CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("es-ES");
 
 Utilities.apiUrl = builder.Configuration["ApiUrl"] ?? Utilities.apiUrl;

@@ -162,7 +162,7 @@ namespace TordeLix.Utils
         
         internal static void SeeWhatsInCart(Cart cart)
         {
-            if (cart != null && cart.cartItems != null && cart.cartItems.Count > 0)
+            if (cart != null && cart.cartItems != null)
             {
                 cart.NumberOfItems = cart.cartItems.Sum(x => x.article.Quantity);
                 cart.Total = 0;

@@ -76,6 +76,8 @@ public abstract class AppTest : BunitContext
     {
         Backend = backend;
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentCulture = new CultureInfo("es-ES");
+        Environment.SetEnvironmentVariable("TZ", "America/Mexico_City"); // the diner's device is not on UTC
+        TimeZoneInfo.ClearCachedData();
         Services.AddSingleton<IJSRuntime>(Browser);
         Services.AddBlazoredLocalStorage();
         Services.AddBlazoredSessionStorage();

@@ -56,7 +56,9 @@ public class CartTests(BackendFixture backend) : AppTest(backend)
         Assert.Single(LocalStorage.GetItem<Cart>("cartList")!.cartItems);
 
         Press(cart, "Menú hamburguesa", 0);
-        Assert.Empty(LocalStorage.GetItem<Cart>("cartList")!.cartItems);
+        var empty = LocalStorage.GetItem<Cart>("cartList")!;
+        Assert.Empty(empty.cartItems);
+        Assert.Equal((0, 0.0), (empty.NumberOfItems, empty.Total));
         Assert.EndsWith("/menupremium", Navigation.Uri);
     }
 
@@ -81,6 +83,7 @@ public class CartTests(BackendFixture backend) : AppTest(backend)
         var page = new HttpClient().GetStringAsync(Navigation.Uri).Result;
         Navigation.NavigateTo(Regex.Match(page, "href=\"([^\"]+)\"").Groups[1].Value);
         Assert.Contains("cartpremium?requestID=", Navigation.Uri);
+        var back = Navigation.Uri;
         Render<CartPremium>();
         Eventually(() => Assert.EndsWith("/ticketpremium", Navigation.Uri));
 
@@ -97,5 +100,13 @@ public class CartTests(BackendFixture backend) : AppTest(backend)
         Assert.True(LocalStorage.GetItem<bool>("OrderResult"));
         Assert.Null(LocalStorage.GetItem<Cart>("cartList"));
         Assert.Contains($"function#printall#{order["id"]}", Backend.Store.WaiterCalls);
+        // The restaurant's zone is UTC+0, whatever the device's clock.
+        Assert.InRange(DateTime.Parse((string)order["Orders"]!["fecha"]!), DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);
+
+        // Going back to the gateway's return address shows the empty cart and orders nothing again.
+        Navigation.NavigateTo(back);
+        var again = Render<CartPremium>();
+        Assert.Contains("Total: 0,00 €", again.Markup);
+        Assert.Contains("Confirmar pedido", again.Markup);
     }
 }

@@ -216,8 +216,8 @@ namespace TordeLix.Pages.Premium
                 builder.AddAttribute(116, "class", "m-0 fw-bold px-2 notranslate");
                 builder.AddAttribute(117, "style", "background-image: url('/img/MyQrMenu/BackPrice.svg'); background-repeat: no-repeat; background-size: cover");
                 builder.AddContent(118, Math.Round(
-                    item.article.Quantity * Convert.ToDouble(item.article.Sale_price.Replace(".", ","))
-                    + item.selectedCombined.Sum(combined => combined.Items.Sum(elemento => Convert.ToDouble(elemento.PVP.Replace(".", ",")) * item.article.Quantity)),
+                    item.article.Quantity * Convert.ToDouble(item.article.Sale_price.Replace(",", "."), CultureInfo.InvariantCulture)
+                    + item.selectedCombined.Sum(combined => combined.Items.Sum(elemento => Convert.ToDouble(elemento.PVP.Replace(",", "."), CultureInfo.InvariantCulture) * item.article.Quantity)),
                     2).ToString("F2"));
                 builder.AddMarkupContent(119, "€\r\n                        ");
                 builder.CloseElement();
@@ -349,14 +349,15 @@ namespace TordeLix.Pages.Premium
 
         protected override void OnInitialized()
         {
-            cart = localStorage.GetItem<Cart>("cartList");
+            cart = localStorage.GetItem<Cart>("cartList") ?? new();
             string uriTienda = localStorage.GetItemAsString("uri");
             setting = localStorage.GetItem<SettingsModel>("setting-" + uriTienda);
 
             if (navigationManager.Uri.Contains("?"))
             {
                 var uri = new Uri(navigationManager.Uri);
-                if (uri.Query.Contains(localStorage.GetItemAsString("requestID")))
+                string requestID = localStorage.GetItemAsString("requestID");
+                if (requestID != null && uri.Query.Contains(requestID))
                 {
                     MakeOrderToTpv();
                 }
@@ -538,7 +539,7 @@ namespace TordeLix.Pages.Premium
                     idterminal = settings.IdTerminal,
                     itemsFactura = itemsForOrder(settings),
                     linesCobro = ChargesForOrder(settings),
-                    fecha = DateTime.Now.AddHours(Convert.ToDouble(settings.TimeZone)).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
+                    fecha = DateTime.UtcNow.AddHours(Convert.ToDouble(settings.TimeZone)).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
                 }
             };
 
@@ -567,6 +568,7 @@ namespace TordeLix.Pages.Premium
 
                         cart.cartItems.Clear();
                         localStorage.RemoveItem("cartList");
+                        localStorage.RemoveItem("requestID");
 
                         IsLoading = false;
                         StateHasChanged();
@@ -636,7 +638,7 @@ namespace TordeLix.Pages.Premium
                             cantidad = 1,
                             unit_price_without_tax = priceWithTax,
                             tax = taxDouble,
-                            fecha = DateTime.Now.AddHours(Convert.ToDouble(settings.TimeZone)).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
+                            fecha = DateTime.UtcNow.AddHours(Convert.ToDouble(settings.TimeZone)).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
                         });
 
                     }
@@ -662,7 +664,7 @@ namespace TordeLix.Pages.Premium
                     cantidad = item.article.Quantity,
                     unit_price_without_tax = priceWithTax,
                     tax = taxDouble,
-                    fecha = DateTime.Now.AddHours(Convert.ToDouble(settings.TimeZone)).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
+                    fecha = DateTime.UtcNow.AddHours(Convert.ToDouble(settings.TimeZone)).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
                     modifications = modifications
                 });
             }
@@ -681,8 +683,8 @@ namespace TordeLix.Pages.Premium
                 idformapago = 1,
                 total = cart.Total,
                 currency = 0,
-                fecha = DateTime.Now.AddHours(Convert.ToDouble(settings.TimeZone)).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
-                fechaCobro = DateTime.Now.AddHours(Convert.ToDouble(settings.TimeZone)).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
+                fecha = DateTime.UtcNow.AddHours(Convert.ToDouble(settings.TimeZone)).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
+                fechaCobro = DateTime.UtcNow.AddHours(Convert.ToDouble(settings.TimeZone)).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
             });
 
             return returnItems;
