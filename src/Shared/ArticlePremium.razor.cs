@@ -257,15 +257,19 @@ namespace TordeLix.Shared
                 {
                     foreach (var item in comb.Items)
                     {
-                        Combinado combinadoSeleccionado = selectedCombinedList.FirstOrDefault(c => c.Items.Any(e => e.Idarticulo == item.Idarticulo));
+                        Combinado combinadoSeleccionado = selectedCombinedList.FirstOrDefault(c => c.Nombre == comb.Nombre);
 
                         if (combinadoSeleccionado != null)
                         {
-                            int elementosSeleccionados = combinadoSeleccionado.Items.Count(e => e.Idarticulo == item.Idarticulo);
+                            int elementosSeleccionados = combinadoSeleccionado.Items.Count;
 
                             // Comparar con los requisitos
                             confirmed = (item.Saltar == 1 && elementosSeleccionados <= item.Unids) ||
                                         (item.Saltar == 0 && elementosSeleccionados == item.Unids);
+                        }
+                        else
+                        {
+                            confirmed = item.Saltar != 0;
                         }
 
                         if (!confirmed)

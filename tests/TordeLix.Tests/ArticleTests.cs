@@ -1,5 +1,6 @@
 using Bunit;
 using TordeLix.Models.Cart;
+using TordeLix.Models.RestaurantMenu;
 using TordeLix.Pages.Premium;
 
 namespace TordeLix.Tests;
@@ -59,5 +60,27 @@ public class ArticleTests(BackendFixture backend) : AppTest(backend)
         var line = LocalStorage.GetItem<Cart>("cartList")!.cartItems.Single();
         Assert.Equal([[502], [503, 504]], line.selectedCombined.Select(c => c.Items.Select(i => i.Idarticulo)));
         Assert.Equal(8 + 1 + 0.5 + 0.75, LocalStorage.GetItem<Cart>("cartList")!.Total);
+    }
+
+    [Fact]
+    public void Combo_PedirWaitsForEveryObligatoryGroup_CountingItsDifferentPicks()
+    {
+        OpenLanding("demo");
+        var root = LocalStorage.GetItem<Root>("root-demo")!;
+        var combo = root.Groups!.SelectMany(g => g.Families!).SelectMany(f => f.Articles).Single(a => a.Id == 201);
+        combo.Combineds = combo.Combineds!.Replace("\"UNIDS\": 1", "\"UNIDS\": 2"); // two drinks
+        LocalStorage.SetItem("root-demo", root);
+        var menu = Render<MenuPremium>();
+        Click(menu, ".grid-item", "Menú hamburguesa");
+        var order = () => menu.Find(".modal-footer button.btn-success");
+
+        menu.Find("#combSquare-Extras").Click();
+        menu.Find("#comboDiv-503").Click();
+        Assert.True(order().HasAttribute("disabled"));
+
+        menu.Find("#combSquare-Bebida").Click();
+        menu.Find("#comboDiv-501").Click();
+        menu.Find("#comboDiv-502").Click();
+        Assert.False(order().HasAttribute("disabled"));
     }
 }
