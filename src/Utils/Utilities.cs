@@ -78,7 +78,7 @@ namespace TordeLix.Utils
 
         public static string ExtractValueFromQueryString(string queryString, string key)
         {
-            Match match = Match(queryString, key + "=(.*?)(&|$)");
+            Match match = Match(queryString, "(?<![^?&])" + key + "=(.*?)(&|$)");
             return (match.Success) ? match.Groups[1].Value : "";
         }
 

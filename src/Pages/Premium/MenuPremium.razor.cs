@@ -547,7 +547,7 @@ namespace TordeLix.Pages.Premium
         {
             article = null;
             StateHasChanged();
-            if (setting.Premium == 1)
+            if (setting?.Premium == 1)
             {
                 await jsRuntime.InvokeVoidAsync("ShowCartItemsInMenu");
                 cartList = localStorage.GetItem<Cart>("cartList");
@@ -599,7 +599,7 @@ namespace TordeLix.Pages.Premium
         {
             sessionStorage.RemoveItem("LoadInBackground");
             string uri = localStorage.GetItemAsString("uri");
-            setting = await Utilities.GetSettings(uri);
+            setting = await Utilities.GetSettings(uri) ?? setting;
             await Utilities.DoSetS3imgs(setting.Uuid);
             var infoTask = Task.Run(() => Utilities.DoGetInfo(setting));
             var artTask = Task.Run(() => Utilities.DoGetArticles(setting));
@@ -610,7 +610,7 @@ namespace TordeLix.Pages.Premium
             {
                 localStorage.SetItem("setting-" + uri, setting);
             }
-            root = artTask.Result;
+            root = artTask.Result ?? root;
             if (root != null)
             {
                 localStorage.SetItem("root-" + uri, root);
