@@ -356,7 +356,7 @@ namespace TordeLix.Pages.Premium
             if (navigationManager.Uri.Contains("?"))
             {
                 var uri = new Uri(navigationManager.Uri);
-                string requestID = localStorage.GetItemAsString("requestID");
+                requestID = localStorage.GetItemAsString("requestID");
                 if (requestID != null && uri.Query.Contains(requestID))
                 {
                     MakeOrderToTpv();
