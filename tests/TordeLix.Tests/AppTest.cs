@@ -72,12 +72,16 @@ public abstract class AppTest : BunitContext
     protected readonly BrowserJsRuntime Browser = new();
     protected readonly BackendFixture Backend;
 
+    static AppTest()
+    {
+        Environment.SetEnvironmentVariable("TZ", "America/Mexico_City"); // the diner's device is not on UTC
+        TimeZoneInfo.ClearCachedData();
+    }
+
     protected AppTest(BackendFixture backend)
     {
         Backend = backend;
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentCulture = new CultureInfo("es-ES");
-        Environment.SetEnvironmentVariable("TZ", "America/Mexico_City"); // the diner's device is not on UTC
-        TimeZoneInfo.ClearCachedData();
         Services.AddSingleton<IJSRuntime>(Browser);
         Services.AddBlazoredLocalStorage();
         Services.AddBlazoredSessionStorage();

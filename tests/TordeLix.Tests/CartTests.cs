@@ -106,7 +106,7 @@ public class CartTests(BackendFixture backend) : AppTest(backend)
         // Going back to the gateway's return address shows the empty cart and orders nothing again.
         Navigation.NavigateTo(back);
         var again = Render<CartPremium>();
-        Assert.Contains("Total: 0,00 €", again.Markup);
+        Assert.Equal("0,00", Total(again));
         Assert.Contains("Confirmar pedido", again.Markup);
     }
 }
