@@ -178,7 +178,7 @@ namespace TordeLix.Pages.Premium
                 {
                     builder.OpenElement(81, "div");
                     builder.AddAttribute(82, "id", "group-" + group.Id);
-                    builder.AddAttribute(83, "familia-id", (object)group.Id);
+                    builder.AddAttribute(83, "familia-id", group.Id);
                     builder.AddAttribute(84, "class", "bgColorWhite w-100 p-1");
                     builder.AddAttribute(85, "style", "border: 1px solid #ccc; border-radius: 50px !important;");
                     builder.AddAttribute(86, "onclick", "ScrollToElementById('groupContainer-" + group.Id + "')");
@@ -205,7 +205,7 @@ namespace TordeLix.Pages.Premium
                         counterFamilia++;
                         builder.OpenElement(94, "div");
                         builder.AddAttribute(95, "id", "item-" + counterFamilia);
-                        builder.AddAttribute(96, "familia-id", (object)family.IdFamilia);
+                        builder.AddAttribute(96, "familia-id", family.IdFamilia);
                         builder.AddAttribute(97, "class", "bgColorWhite w-100 p-1");
                         builder.AddAttribute(98, "style", "border: 1px solid #ccc; border-radius: 50px !important;");
                         builder.AddAttribute(99, "onclick", "ScrollToElementById('startFamilyBox-" + counterFamilia + "')");
@@ -235,9 +235,9 @@ namespace TordeLix.Pages.Premium
                     {
                         counterFamilia++;
                         builder.OpenElement(110, "div");
-                        builder.AddAttribute(111, "id", (object)counterFamilia);
+                        builder.AddAttribute(111, "id", counterFamilia);
                         builder.AddAttribute(112, "class", "group-div");
-                        builder.AddAttribute(113, "idGrupo", (object)group.Id);
+                        builder.AddAttribute(113, "idGrupo", group.Id);
                         builder.OpenElement(114, "div");
                         builder.AddAttribute(115, "id", "startFamilyBox-" + counterFamilia);
                         builder.AddAttribute(116, "style", "padding-top: 5px; padding-left: 20px; padding-right: 20px;");
@@ -515,7 +515,7 @@ namespace TordeLix.Pages.Premium
             WaiterCall waiterCall = new WaiterCall { TpvId = setting.IdTerminal ?? 1, Uuid = setting.Uuid, Message = message + " en la mesa " + localStorage.GetItemAsString("table") };
             try
             {
-                HttpResponseMessage response = await Utilities.MakeRequestAsync($"waiterCall", HttpMethod.Post, waiterCall);
+                HttpResponseMessage response = await Utilities.MakeRequestAsync("waiterCall", HttpMethod.Post, waiterCall);
                 if (response.IsSuccessStatusCode)
                 {
                     await jsRuntime.InvokeVoidAsync("waiterCall", bool.Parse(await response.Content.ReadAsStringAsync()));
