@@ -460,9 +460,9 @@ namespace TordeLix.Pages.Premium
             Transaction transaction = new Transaction()
             {
                 opType = "sale",
-                isTesting = string.IsNullOrEmpty(setting.BankInfo) ? true : false,
+                isTesting = string.IsNullOrEmpty(setting.BankInfo),
                 transactionReference = "Operación de negocio " + setting.Uuid,
-                shownConcept = $"Pedido en mesa {table.ToString()}",
+                shownConcept = $"Pedido en mesa {table}",
                 transactionAmount = (int)Math.Round(cart.Total * 100),
                 language = "ES",
                 expirationSeconds = 600
@@ -495,8 +495,6 @@ namespace TordeLix.Pages.Premium
                     JObject jObject = JObject.Parse(responsePayment);
 
                     string requestID = (string)jObject["requestID"];
-
-                    string sessionUUID = (string)jObject["sessionUUID"];
 
                     string URL = (string)jObject["transactionURL"];
 
@@ -560,9 +558,9 @@ namespace TordeLix.Pages.Premium
                         
                         localStorage.SetItem("OrderResult", true);
 
-                        localStorage.SetItem("OrderNumber", Convert.ToString(content["numero"]).PadLeft(4).Substring(Convert.ToString(content["numero"]).PadLeft(4).Length - 4, Convert.ToString(content["numero"]).PadLeft(4).Length - (Convert.ToString(content["numero"]).PadLeft(4).Length - 4)).Trim());
+                        localStorage.SetItem("OrderNumber", Convert.ToString(content["numero"]).PadLeft(4)[^4..].Trim());
 
-                        await SendMsg(new { TerminalId = settings.IdTerminal, UUID = settings.Uuid, Message = $"function#printall#{Convert.ToString(idInvoice)}" });
+                        await SendMsg(new { TerminalId = settings.IdTerminal, UUID = settings.Uuid, Message = $"function#printall#{idInvoice}" });
 
                         response = await Utilities.MakeRequestAsync($"Misc/sendNotification?objSend={"{\"MethodName\":\"RefreshOrders\",\"uuid\":\"" + settings.Uuid + "\"}"}", HttpMethod.Post);
 
@@ -623,7 +621,7 @@ namespace TordeLix.Pages.Premium
 
                         if (taxDouble != null)
                         {
-                            priceWithTax = (double?)priceWithTax / ((double?)1 + (taxDouble / 100));
+                            priceWithTax = priceWithTax / (1 + taxDouble / 100);
                         }
 
                         modifications.Add(new
@@ -649,7 +647,7 @@ namespace TordeLix.Pages.Premium
 
                 if (taxDouble != null)
                 {
-                    priceWithTax = (double?)priceWithTax / ((double?)1 + (taxDouble / 100));
+                    priceWithTax = priceWithTax / (1 + taxDouble / 100);
                 }
 
                 returnItems.Add(new
