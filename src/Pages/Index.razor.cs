@@ -135,7 +135,7 @@ public class Index : ComponentBase
             localStorage.RemoveItem("cartList");
             var url = new Uri(navigationManager.Uri);
             string query = url.Query;
-            string uri = query.Substring(1, query.Length - 1);
+            string uri = query.Substring(1);
             if (!string.IsNullOrEmpty(uri))
             {
                 localStorage.SetItemAsString("uri", uri);

@@ -34,7 +34,7 @@ namespace TordeLix.Shared
         [Parameter]
         public CartItem cartItemSelected { get; set; }
         #endregion
-        #region World
+        #region Fields
         private int newQuantity { get; set; }
         private Root root { get; set; }
         private SettingsModel setting { get; set; }
@@ -51,7 +51,7 @@ namespace TordeLix.Shared
         {
             newQuantity = 1; //we always start at 1
 
-            selectedCombinedList = selectedCombinedList == null ? new List<Combinado>() : selectedCombinedList;
+            selectedCombinedList ??= new List<Combinado>();
 
             if (!string.IsNullOrEmpty(article.Combineds))
             {
@@ -102,7 +102,7 @@ namespace TordeLix.Shared
                 return;
             }
 
-            if (cartItemSelected != null & !string.IsNullOrEmpty(article?.Combineds) & !string.IsNullOrEmpty(oldCartItemSelected))
+            if (cartItemSelected != null && !string.IsNullOrEmpty(article?.Combineds) && !string.IsNullOrEmpty(oldCartItemSelected))
             {
                 foreach (var item in cart.cartItems)
                 {
@@ -157,11 +157,7 @@ namespace TordeLix.Shared
         {
             if (!sum)
             {
-                if (newQuantity <= 1)
-                {
-                    newQuantity = newQuantity;
-                }
-                else
+                if (newQuantity > 1)
                 {
                     newQuantity = newQuantity - 1;
                 }

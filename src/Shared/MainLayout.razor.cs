@@ -5,8 +5,6 @@ namespace TordeLix.Shared;
 
 public class MainLayout : LayoutComponentBase
 {
-    public MainLayout() { }
-
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenElement(0, "main");
